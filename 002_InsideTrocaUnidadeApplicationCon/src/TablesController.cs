@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
 using Inside.TrocaUnidade.Domain.Entities;
 using Inside.TrocaUnidade.Domain.Services;
 using Inside.TrocaUnidade.Infra.ConnectionPool;
@@ -59,8 +60,12 @@ namespace Inside.TrocaUnidade.Application.Controller
                     frmProgress.AddProgress(1);
                 }
                 
-                _dbRepository.PersistData(CommandCreator.GetCommand(_tablesService.RemoveDuplicatedEntities(ticketNumber)));            
-                _dbRepository.PersistData(CommandCreator.GetCommand(_tablesService.RemoveLiberacao(_newUnitCode)));
+                SqlCommand removeEntities = CommandCreator.GetCommand(_tablesService.RemoveDuplicatedEntities());
+                removeEntities.Parameters.AddWithValue("@Chamado", ticketNumber);
+                _dbRepository.PersistData(removeEntities);
+                SqlCommand removeLiberacao = CommandCreator.GetCommand(_tablesService.RemoveLiberacao());
+                removeLiberacao.Parameters.AddWithValue("@CodUnidade", _newUnitCode);
+                _dbRepository.PersistData(removeLiberacao);
 
                 frmProgress.EndProgress();
             }
