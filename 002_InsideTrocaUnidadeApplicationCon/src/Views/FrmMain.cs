@@ -13,6 +13,7 @@ namespace Inside.TrocaUnidade.Application.Views
         private readonly ListBox _lstUnits = new ListBox { Width = 220 };
         private readonly TextBox _txtServer, _txtDatabase, _txtUser, _txtPassword, _txtNewUnit, _txtTicket;
         private SqlServer _sqlServer;
+        private UnitController _unitController;
 
         public FrmMain()
         {
@@ -61,13 +62,14 @@ namespace Inside.TrocaUnidade.Application.Views
         {
             _sqlServer = new SqlServer(_txtServer.Text, _txtDatabase.Text, _txtUser.Text, _txtPassword.Text);
             _sqlServer.TestConnection();
+            _unitController = new UnitController(_sqlServer);
             LoadUnits();
         }
 
         private void LoadUnits()
         {
             _lstUnits.Items.Clear();
-            foreach (Unit unit in new UnitController(_sqlServer).GetUnits())
+            foreach (Unit unit in _unitController.GetUnits())
             {
                 _lstUnits.Items.Add(unit.CodUnidade);
             }
@@ -75,7 +77,7 @@ namespace Inside.TrocaUnidade.Application.Views
 
         private void Swap()
         {
-            new UnitController(_sqlServer).ValidateUnit(_txtNewUnit.Text);
+            _unitController.ValidateUnit(_txtNewUnit.Text);
             TablesController tablesController = new TablesController(_sqlServer, _lstUnits.SelectedItem?.ToString(), _txtNewUnit.Text);
             List<Tables> tables = tablesController.GetTables();
             using (FrmProgress frmProgress = new FrmProgress(tables.Count))
