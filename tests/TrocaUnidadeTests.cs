@@ -79,6 +79,11 @@ namespace Inside.TrocaUnidade.Tests
             Assert.Equal(new[] { 2, 3, 10 }, new UnitController(sqlServer).GetUnits().Select(unit => unit.CodUnidade));
             Assert.Equal("2", Rows(sqlServer, "Select CodUnidade From Liberacao"));
             Assert.Equal("1:10;3:2", Rows(sqlServer, "Select CodEntidade, CodUnidade From Entidades Order By CodEntidade"));
+
+            // O novo código vai como valor, não como parte do comando
+            tablesController = new TablesController(sqlServer, "3", "x");
+            tablesController.UpdateTables(tablesController.GetTables(), new FrmProgress(1), "");
+            Assert.Equal("2;10;x", Rows(sqlServer, "Select CodUnidade From Unidades Order By CodUnidade"));
         }
 
         [Fact]
@@ -93,11 +98,11 @@ namespace Inside.TrocaUnidade.Tests
         [Fact]
         public void FailingStatementComesBackWrapped()
         {
-            TablesController tablesController = new TablesController(Connect(), "1", "x");
+            TablesController tablesController = new TablesController(Connect(), "1", "2");
             Exception ex = Assert.Throws<Exception>(() => tablesController.UpdateTables(tablesController.GetTables(), new FrmProgress(3), "100"));
             Assert.StartsWith("Ocorreu um erro ao atualizar os dados no banco!", ex.Message);
             Assert.Contains("Ocorreu um erro ao atualizar a coluna CodUnidade da tabela Unidades!", ex.Message);
-            Assert.Contains("no such column: x", ex.Message);
+            Assert.Contains("UNIQUE constraint failed", ex.Message);
         }
     }
 }

@@ -65,7 +65,10 @@ namespace Inside.TrocaUnidade.Infra.Repository
                 _command.Connection = _dbConnection;
                 DataTable dtFirstValue = new DataTable();
                 string firstValue = "";
-                dtFirstValue.Load(_command.ExecuteReader());
+                using (SqlDataReader reader = _command.ExecuteReader())
+                {
+                    dtFirstValue.Load(reader);
+                }
                 foreach (DataRow dr in dtFirstValue.Rows)
                 {
                     firstValue = dr[0].ToString();
@@ -78,6 +81,10 @@ namespace Inside.TrocaUnidade.Infra.Repository
             {
                 throw new Exception("Ocorreu um erro ao buscar os dados da tabela " + table + "! \n\r" + ex.Message) { Source = ex.Source };
             }
+            finally
+            {
+                _command.Dispose();
+            }
         }
 
         public void DinamicUpdate(string columnName, string value, string table, string condition)
@@ -87,7 +94,8 @@ namespace Inside.TrocaUnidade.Infra.Repository
                 _command = new SqlCommand();
                 _command.CommandTimeout = 5000;
                 _command.Connection = _dbConnection;
-                _command.CommandText = "Update " + table + " set " + columnName + " = " + value + " " + condition;
+                _command.CommandText = "Update " + table + " set " + columnName + " = @value " + condition;
+                _command.Parameters.AddWithValue("@value", value);
                 _command.ExecuteNonQuery();
             }
             catch (Exception ex)
