@@ -44,7 +44,7 @@ namespace Inside.TrocaUnidade.Application.Controller
         {            
             if(!string.IsNullOrEmpty(newCod))
             {
-                if (_dbRepository.DinamicSearch("CodUnidade", "Unidades", "Where CodUnidade = '" + newCod.Replace("'", "''") + "'").Equals(newCod))
+                if (!_dbRepository.DinamicSearch("CodUnidade", "Unidades", "Where CodUnidade = '" + newCod.Replace("'", "''") + "'").Equals(""))
                 {
                     throw new DuplicateNameException("Unidade já utilizada na base! \r\n" +
                                                      "Informe uma unidade não existente!");
@@ -52,7 +52,7 @@ namespace Inside.TrocaUnidade.Application.Controller
             }
             else
             {
-                throw new ArgumentNullException("É necessário informar o código da nova Unidade!");
+                throw new ArgumentNullException(nameof(newCod), "É necessário informar o código da nova Unidade!");
             }              
         }
     }
