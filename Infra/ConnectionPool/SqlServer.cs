@@ -6,7 +6,7 @@ namespace Inside.TrocaUnidade.Infra.ConnectionPool
 {
     public class SqlServer
     {
-        private readonly string _dbInstace;
+        private readonly string _dbInstance;
         private readonly string _dbName;
         private readonly string _dbUsername;
         private readonly string _dbPassword;
@@ -15,7 +15,7 @@ namespace Inside.TrocaUnidade.Infra.ConnectionPool
 
         public SqlServer(string dbInstance, string dbName, string dbUsername, string dbPassword)
         {
-            this._dbInstace = (string.IsNullOrEmpty(dbInstance) ? throw new ArgumentNullException("É necessário preencher o caminho do banco de dados!") : dbInstance);
+            this._dbInstance = (string.IsNullOrEmpty(dbInstance) ? throw new ArgumentNullException("É necessário preencher o caminho do banco de dados!") : dbInstance);
             this._dbName = (string.IsNullOrEmpty(dbName) ? throw new ArgumentNullException("É necessário preencher o nome do banco de dados!") : dbName);
             this._dbUsername = (string.IsNullOrEmpty(dbUsername) ? throw new ArgumentNullException("É necessário preencher o usuário do banco de dados!") : dbUsername);
             this._dbPassword = (string.IsNullOrEmpty(dbPassword) ? throw new ArgumentNullException("É necessário preencher a senha do banco de dados!") : dbPassword);
@@ -44,7 +44,7 @@ namespace Inside.TrocaUnidade.Infra.ConnectionPool
         {
             return new SqlConnectionStringBuilder()
             {
-                DataSource = _dbInstace,
+                DataSource = _dbInstance,
                 InitialCatalog = _dbName,
                 UserID = _dbUsername,
                 Password = _dbPassword,
